@@ -1,0 +1,104 @@
+// Stand-in for the pad-input library: pads, their controls and the active device (small working replacement).
+using System.Collections.Generic;
+
+namespace InControl;
+
+/// <summary>The controls a pad has; the names mods read.</summary>
+public enum InputControlType
+{
+    None, Back, Start, Action1, Action2, Action3, Action4,
+    DPadUp, DPadDown, DPadLeft, DPadRight,
+    LeftStickX, LeftStickY, RightStickX, RightStickY,
+    LeftBumper, RightBumper, LeftTrigger, RightTrigger
+}
+
+/// <summary>One button or axis. Buttons read 1 when pressed; axes keep the value the host set.</summary>
+public sealed class InputControl
+{
+    public readonly InputControlType Type;
+    bool now, last;
+    float axis;
+    internal bool IsAxis;
+
+    public InputControl(InputControlType type) { Type = type; }
+
+    public bool IsPressed => now;
+    /// <summary>Pressed this frame and not the frame before.</summary>
+    public bool WasPressed => now && !last;
+    public bool WasReleased => !now && last;
+    public float Value => IsAxis ? axis : now ? 1f : 0f;
+
+    internal void Set(bool pressed) { last = now; now = pressed || IsAxis && axis != 0f; }
+    internal void SetAxis(float v) { IsAxis = true; axis = v; }
+}
+
+/// <summary>A pad. The host feeds it once a frame with the buttons held in that frame.</summary>
+public class InputDevice
+{
+    /// <summary>"No pad": every control reads up and zero, and feeding it does nothing.</summary>
+    public static readonly InputDevice Null = new("None");
+
+    public string Name;
+    readonly Dictionary<InputControlType, InputControl> controls = new();
+
+    public InputDevice(string name) { Name = name; }
+
+    public InputControl GetControl(InputControlType type)
+    {
+        if (!controls.TryGetValue(type, out var c)) controls[type] = c = new InputControl(type);
+        return c;
+    }
+
+    public InputControl DPadUp => GetControl(InputControlType.DPadUp);
+    public InputControl DPadDown => GetControl(InputControlType.DPadDown);
+    public InputControl DPadLeft => GetControl(InputControlType.DPadLeft);
+    public InputControl DPadRight => GetControl(InputControlType.DPadRight);
+    public InputControl LeftStickX => GetControl(InputControlType.LeftStickX);
+    public InputControl LeftStickY => GetControl(InputControlType.LeftStickY);
+    public InputControl Action1 => GetControl(InputControlType.Action1);
+    public InputControl Action2 => GetControl(InputControlType.Action2);
+    public InputControl Action3 => GetControl(InputControlType.Action3);
+    public InputControl Action4 => GetControl(InputControlType.Action4);
+    public InputControl LeftBumper => GetControl(InputControlType.LeftBumper);
+    public InputControl RightBumper => GetControl(InputControlType.RightBumper);
+
+    /// <summary>
+    /// One frame of input: the given buttons are held, all others are up. A pad with any button
+    /// held becomes InputManager.ActiveDevice.
+    /// </summary>
+    public void Feed(IEnumerable<InputControlType> pressed)
+    {
+        if (this == Null) return;
+        var set = pressed == null ? new HashSet<InputControlType>() : new HashSet<InputControlType>(pressed);
+        foreach (var t in set) GetControl(t);
+        foreach (var c in controls.Values) c.Set(set.Contains(c.Type));
+        if (set.Count > 0) InputManager.ActiveDevice = this;
+    }
+
+    /// <summary>Sets an axis (stick) value, kept until changed.</summary>
+    public void SetValue(InputControlType type, float value) => GetControl(type).SetAxis(value);
+
+    public override string ToString() => Name;
+}
+
+/// <summary>The attached pads and the one last used.</summary>
+public static class InputManager
+{
+    static InputDevice active = InputDevice.Null;
+    public static readonly List<InputDevice> Devices = new();
+
+    public static InputDevice ActiveDevice
+    {
+        get => active ?? InputDevice.Null;
+        set => active = value ?? InputDevice.Null;
+    }
+
+    public static InputDevice Attach(InputDevice device)
+    {
+        if (!Devices.Contains(device)) Devices.Add(device);
+        return device;
+    }
+
+    /// <summary>Forgets every pad (tests call it between runs).</summary>
+    public static void Reset() { Devices.Clear(); active = InputDevice.Null; }
+}

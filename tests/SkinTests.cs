@@ -1,0 +1,56 @@
+// Skins: body colours, hats, stars and capes, and the way back to the game's own look.
+using System.Linq;
+using StickFightPlus;
+using UnityEngine;
+using Xunit;
+
+namespace Tests;
+
+public class SkinTests
+{
+    static int Live(string name) => Object.FindObjectsOfType<Transform>(true).Count(t => t.name.StartsWith(name) && t.gameObject.activeSelf);
+
+    [Fact]
+    public void EverySkinPaintsTheBodyAndDressesItUntilNormalPutsItBack()
+    {
+        var host = Session.Start();
+        host.JoinKeyboard();
+        host.Wait(30);
+        var limbs = host.Player(0).GetComponentsInChildren<LineRenderer>();
+        var own = limbs.Select(l => l.sharedMaterial).ToArray();
+        var info = host.Get<CharacterInformation>(0);
+        var ownMat = info.myMaterial;
+        var head = host.Player(0).GetComponentInChildren<Head>().transform;
+
+        host.Row(1);
+        for (var skin = 1; skin < PlusSkins.All.Length; skin++)
+        {
+            host.Key(KeyCode.RightArrow);
+            var s = PlusSkins.All[skin];
+            Assert.Equal(skin, host.Get<PlusFighter>(0).Skin);
+            Assert.All(limbs, l => Assert.Same(info.myMaterial, l.sharedMaterial));
+            if (s.Mode == 0) Assert.Equal(s.Main, info.myMaterial.color);
+            var hat = Object.FindObjectsOfType<MeshFilter>().Where(f => f.name == "PlusDeco_" + s.Hat).ToList();
+            Assert.Single(hat);
+            Assert.True(hat[0].transform.position.y >= head.position.y);
+            Assert.Equal(s.Stars ? 3 : 0, Live("PlusDeco_star"));
+            Assert.Equal(s.Cape ? 1 : 0, Live("PlusCape"));
+        }
+        Assert.Equal("Nova", PlusSkins.Get(host.Get<PlusFighter>(0).Skin).Name);
+
+        var before = info.myMaterial.color;
+        host.Wait(30);
+        Assert.NotEqual(before, info.myMaterial.color);
+
+        host.Hurt(0, 999f);
+        host.Wait(2);
+        Assert.Equal(0, Live("PlusDeco_"));
+        Assert.DoesNotContain(Object.FindObjectsOfType<LineRenderer>(), l => l.name == "PlusCape" && l.enabled);
+
+        host.Key(KeyCode.RightArrow);
+        Assert.Equal(0, host.Get<PlusFighter>(0).Skin);
+        host.Wait(40);
+        Assert.Equal(own, limbs.Select(l => l.sharedMaterial).ToArray());
+        Assert.Same(ownMat, info.myMaterial);
+    }
+}
