@@ -152,8 +152,8 @@ public sealed class Host
         return pu;
     }
 
-    /// <summary>The player touches the nearest loose weapon and so picks it up; null when there is none.</summary>
-    public WeaponPickUp Grab(int player)
+    /// <summary>The player touches the nearest loose weapon and so picks it up; its name, or null when there is none.</summary>
+    public string Grab(int player)
     {
         var c = Player(player);
         var from = Torso(c).position;
@@ -165,9 +165,10 @@ public sealed class Host
             float d = (pu.transform.position - from).sqrMagnitude;
             if (d < bestD) { bestD = d; best = pu; }
         }
+        var name = best ? best.name : null;
         if (best) c.GetComponent<Fighting>().PickUpWeapon(best.id, best.gameObject);
         Frame();
-        return best;
+        return name;
     }
 
     /// <summary>Shoots, swings or punches with what the player holds.</summary>
@@ -288,7 +289,10 @@ public sealed class Host
               .Append(" colour ").Append(info && info.myMaterial ? C(info.myMaterial.color) : "?")
               .Append(" layer ").Append(torso ? torso.gameObject.layer : c.gameObject.layer)
               .Append('\n');
-            foreach (var comp in c.GetComponents<Component>())
+            var shown = new List<Component>(c.GetComponents<Component>());
+            // The held weapon's numbers too, so a tuned copy shows.
+            if (fighting && fighting.weapon) shown.Add(fighting.weapon);
+            foreach (var comp in shown)
             {
                 if (!comp || comp is Transform) continue;
                 var fields = comp.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);

@@ -74,7 +74,7 @@ public static class Program
             case "grab":
                 var got = host.Grab(I(Arg(w, 1)));
                 var held = host.Player(I(w[1])).GetComponent<Fighting>().weapon;
-                Console.WriteLine((got ? "touched " + got.name : "no loose weapon") + ", holding " + (held ? held.name : "nothing"));
+                Console.WriteLine((got != null ? "touched " + got : "no loose weapon") + ", holding " + (held ? held.name : "nothing"));
                 break;
             case "attack": host.Attack(I(Arg(w, 1))); break;
             case "jump": host.Jump(I(Arg(w, 1))); break;

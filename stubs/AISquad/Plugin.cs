@@ -72,7 +72,7 @@ public sealed class Plugin : BaseUnityPlugin
 /// </summary>
 public sealed class SquadBrain : MonoBehaviour
 {
-    public float reach = 1.6f, attackEvery = 0.5f, jumpEvery = 1.2f;
+    public float reach = 1.6f, attackEvery = 2f, jumpEvery = 1.2f;
     Controller me;
     CharacterInformation info;
     Fighting fighting;

@@ -131,6 +131,7 @@ public class GameManager : MonoBehaviour
         stillInMenu = true;
         // A fighter's parts never collide with each other.
         for (var layer = 8; layer <= 12; layer++) Physics.IgnoreLayerCollision(layer, layer, true);
+        Physics.gravity = new Vector3(0f, -30f, 0f);
 
         var go = new GameObject("GameManager");
         var handler = go.AddComponent<ControllerHandler>();

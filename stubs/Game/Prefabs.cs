@@ -54,6 +54,8 @@ internal static class Prefabs
         go.AddComponent<T>();
         var body = go.AddComponent<Rigidbody>();
         body.isKinematic = typeof(T) != typeof(Torso);
+        // The air slows a whole fighter, so a jump or a push dies away as it does in the game.
+        body.drag = body.isKinematic ? 0f : 1.5f;
         go.AddComponent<Collider>().radius = radius;
         go.AddComponent<BodyPart>();
         var line = go.AddComponent<LineRenderer>();
