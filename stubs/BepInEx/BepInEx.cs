@@ -31,23 +31,14 @@ public abstract class BaseUnityPlugin : MonoBehaviour
     ConfigFile config;
     ManualLogSource logger;
 
-    /// <summary>The [BepInPlugin] of this class (a made-up one when it has none).</summary>
-    public BepInPlugin Info
-    {
-        get
-        {
-            var a = (BepInPlugin)GetAttribute(typeof(BepInPlugin), GetType());
-            return a ?? new BepInPlugin(GetType().FullName, GetType().Name, "0.0");
-        }
-    }
+    /// <summary>The [BepInPlugin] of this class.</summary>
+    BepInPlugin Info => (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin), true);
 
     /// <summary>The plug-in's settings: &lt;GUID&gt;.cfg in Paths.ConfigPath.</summary>
-    public ConfigFile Config => config ??= new ConfigFile(Path.Combine(Paths.ConfigPath, Info.GUID + ".cfg"), true, Info);
+    public ConfigFile Config => config ??= new ConfigFile(Path.Combine(Paths.ConfigPath, Info.GUID + ".cfg"), Info);
 
     /// <summary>Log lines tagged with the plug-in's name.</summary>
     protected ManualLogSource Logger => logger ??= new ManualLogSource(Info.Name);
-
-    static Attribute GetAttribute(Type attr, Type on) => Attribute.GetCustomAttribute(on, attr, true);
 }
 
 /// <summary>Folders the loader uses, under the game folder the host sets.</summary>
@@ -55,11 +46,8 @@ public static class Paths
 {
     static string game = Directory.GetCurrentDirectory();
 
-    /// <summary>The game folder (the current directory until the host sets it).</summary>
-    public static string GameRootPath => game;
-    public static string BepInExRootPath => Path.Combine(game, "BepInEx");
-    public static string ConfigPath => Path.Combine(BepInExRootPath, "config");
-    public static string PluginPath => Path.Combine(BepInExRootPath, "plugins");
+    /// <summary>BepInEx/config under the game folder (the current directory until the host sets it).</summary>
+    public static string ConfigPath => Path.Combine(game, "BepInEx", "config");
 
     /// <summary>Host-facing: points every path at this game folder.</summary>
     public static void SetGamePath(string folder) => game = Path.GetFullPath(folder);

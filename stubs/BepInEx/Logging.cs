@@ -3,7 +3,7 @@ using System;
 
 namespace BepInEx.Logging;
 
-public enum LogLevel { Fatal, Error, Warning, Message, Info, Debug }
+public enum LogLevel { Warning, Info }
 
 /// <summary>Writes "[Level : Source] text" lines to stdout.</summary>
 public class ManualLogSource
@@ -13,10 +13,6 @@ public class ManualLogSource
     public ManualLogSource(string sourceName) { SourceName = sourceName; }
 
     public void Log(LogLevel level, object data) => Console.WriteLine("[" + level + " : " + SourceName + "] " + data);
-    public void LogFatal(object data) => Log(LogLevel.Fatal, data);
-    public void LogError(object data) => Log(LogLevel.Error, data);
     public void LogWarning(object data) => Log(LogLevel.Warning, data);
-    public void LogMessage(object data) => Log(LogLevel.Message, data);
     public void LogInfo(object data) => Log(LogLevel.Info, data);
-    public void LogDebug(object data) => Log(LogLevel.Debug, data);
 }
