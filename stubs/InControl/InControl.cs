@@ -12,24 +12,20 @@ public enum InputControlType
     LeftBumper, RightBumper, LeftTrigger, RightTrigger
 }
 
-/// <summary>One button or axis. Buttons read 1 when pressed; axes keep the value the host set.</summary>
+/// <summary>One button or axis; an axis pressed as a button reads 1.</summary>
 public sealed class InputControl
 {
     public readonly InputControlType Type;
     bool now, last;
-    float axis;
-    internal bool IsAxis;
 
     public InputControl(InputControlType type) { Type = type; }
 
     public bool IsPressed => now;
     /// <summary>Pressed this frame and not the frame before.</summary>
     public bool WasPressed => now && !last;
-    public bool WasReleased => !now && last;
-    public float Value => IsAxis ? axis : now ? 1f : 0f;
+    public float Value => now ? 1f : 0f;
 
-    internal void Set(bool pressed) { last = now; now = pressed || IsAxis && axis != 0f; }
-    internal void SetAxis(float v) { IsAxis = true; axis = v; }
+    internal void Set(bool pressed) { last = now; now = pressed; }
 }
 
 /// <summary>A pad. The host feeds it once a frame with the buttons held in that frame.</summary>
@@ -57,9 +53,6 @@ public class InputDevice
     public InputControl LeftStickY => GetControl(InputControlType.LeftStickY);
     public InputControl Action1 => GetControl(InputControlType.Action1);
     public InputControl Action2 => GetControl(InputControlType.Action2);
-    public InputControl Action3 => GetControl(InputControlType.Action3);
-    public InputControl Action4 => GetControl(InputControlType.Action4);
-    public InputControl LeftBumper => GetControl(InputControlType.LeftBumper);
     public InputControl RightBumper => GetControl(InputControlType.RightBumper);
 
     /// <summary>
@@ -74,9 +67,6 @@ public class InputDevice
         foreach (var c in controls.Values) c.Set(set.Contains(c.Type));
         if (set.Count > 0) InputManager.ActiveDevice = this;
     }
-
-    /// <summary>Sets an axis (stick) value, kept until changed.</summary>
-    public void SetValue(InputControlType type, float value) => GetControl(type).SetAxis(value);
 
     public override string ToString() => Name;
 }
