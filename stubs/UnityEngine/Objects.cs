@@ -47,11 +47,6 @@ namespace UnityEngine
             if (IsNull(obj)) return;
             Engine.ScheduleDestroy(obj, t);
         }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false)
-        {
-            if (IsNull(obj)) return;
-            Engine.DestroyNow(obj);
-        }
         public static void DontDestroyOnLoad(Object target) { }
 
         /// <summary>What a plain copy of a non-scene object (material, mesh, texture) looks like.</summary>
@@ -340,7 +335,6 @@ namespace UnityEngine
             if (routine == null) return null;
             return Coroutines.Start(this, routine);
         }
-        public void StopAllCoroutines() => Coroutines.StopAll(this);
     }
 
     /// <summary>Unity's "coroutine handle": what StartCoroutine returns and what can be yielded to wait for it.</summary>
@@ -474,7 +468,6 @@ namespace UnityEngine
                 return v;
             }
             if (map.TryGetValue(v, out var done)) return done;
-            if (v is Delegate d) return Remap(d, map);
             if (v is Array arr)
             {
                 if (arr.Rank != 1) return arr.Clone();
@@ -515,20 +508,6 @@ namespace UnityEngine
             foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 if (!f.FieldType.IsPrimitive && !f.FieldType.IsEnum && !(f.FieldType.IsValueType && IsPlain(f.FieldType))) return false;
             return true;
-        }
-
-        static Delegate Remap(Delegate d, Dictionary<object, object> map)
-        {
-            var list = d.GetInvocationList();
-            if (list.Length > 1)
-            {
-                Delegate r = null;
-                foreach (var one in list) r = Delegate.Combine(r, Remap(one, map));
-                return r;
-            }
-            if (d.Target is Object o && map.TryGetValue(o, out var n))
-                return Delegate.CreateDelegate(d.GetType(), n, d.Method);
-            return d;
         }
     }
 }

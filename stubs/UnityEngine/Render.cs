@@ -133,7 +133,6 @@ namespace UnityEngine
             set { var p = points; Array.Resize(ref p, Math.Max(0, value)); points = p; }
         }
         public void SetPosition(int index, Vector3 position) => points[index] = position;
-        public Vector3 GetPosition(int index) => points[index];
         public void SetPositions(Vector3[] positions) => Array.Copy(positions, points, Math.Min(positions.Length, points.Length));
     }
 
@@ -207,7 +206,6 @@ namespace UnityEngine
         public static Texture2D whiteTexture { get { if (!white) { white = new Texture2D(4, 4) { name = "UnityWhite" }; } return white; } }
 
         int Index(int x, int y) => Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1);
-        public Color GetPixel(int x, int y) => pixels[Index(x, y)];
         public void SetPixels(Color[] colors)
         {
             if (colors.Length < pixels.Length) throw new ArgumentException("Array size must be at least width*height");
