@@ -288,6 +288,7 @@ public sealed class Host
               .Append(" velocity ").Append(body ? V(body.velocity) : "?")
               .Append(" colour ").Append(info && info.myMaterial ? C(info.myMaterial.color) : "?")
               .Append(" layer ").Append(torso ? torso.gameObject.layer : c.gameObject.layer)
+              .Append(" limbs ").Append(Show(torso && torso.GetComponent<LineRenderer>() ? torso.GetComponent<LineRenderer>().sharedMaterial : null))
               .Append('\n');
             var shown = new List<Component>(c.GetComponents<Component>());
             // The held weapon's numbers too, so a tuned copy shows.
@@ -335,6 +336,11 @@ public sealed class Host
             if (sb.Length > 0) sb.Append('\n');
             sb.Append(t.gameObject.name).Append(' ').Append(V(t.position))
               .Append(t.gameObject.activeInHierarchy ? " active" : " inactive").Append(" layer ").Append(t.gameObject.layer);
+            // A line is drawn where its points are, and a hidden renderer draws nothing.
+            var line = t.GetComponent<LineRenderer>();
+            if (line && line.useWorldSpace && line.positionCount > 0) sb.Append(" from ").Append(V(line.GetPosition(0)));
+            var r = t.GetComponent<Renderer>();
+            if (r && !r.enabled) sb.Append(" hidden");
         }
         return sb.Length == 0 ? "(none)" : sb.ToString();
     }

@@ -158,7 +158,7 @@ public class ProjectileCollision : MonoBehaviour
     public float torsoForce = 6f;
     ProjectileBounce bounce;
 
-    const float Life = 3f;
+    const float Life = 5f;
 
     internal static Quaternion Facing(Vector3 dir) =>
         Quaternion.LookRotation(dir, Mathf.Abs(dir.y) > 0.9f ? Vector3.forward : Vector3.up);

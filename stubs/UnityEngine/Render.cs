@@ -134,6 +134,7 @@ namespace UnityEngine
         }
         public void SetPosition(int index, Vector3 position) => points[index] = position;
         public void SetPositions(Vector3[] positions) => Array.Copy(positions, points, Math.Min(positions.Length, points.Length));
+        public Vector3 GetPosition(int index) => points[index];
     }
 
     public partial class MeshFilter : Component
