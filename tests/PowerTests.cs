@@ -36,14 +36,14 @@ public class PowerTests
         Assert.Equal(3, Bullets().Length);
         Assert.All(Bullets(), b => Assert.Equal(PrefabDamage(host) * 2.2f, b.damage, 3));
 
-        host.Wait(60);
+        host.Wait(310);   // the bullets before are gone
         PlusWeapons.Give(host.Player(0), 12, true);
         host.Wait(40);
         host.Attack(0);
         Assert.Equal(5, Bullets().Length);
         Assert.All(Bullets(), b => Assert.Equal(PrefabDamage(host) * 0.55f, b.damage, 3));
 
-        host.Wait(200);
+        host.Wait(310);
         var ws = host.Player(0).GetComponentInChildren<Weapons>(true).transform;
         var sniper = GameManager.Instance.SpawnWeapon(ws.Cast<Transform>().First(t => t.name.EndsWith(" Sniper")).GetSiblingIndex(), new Vector3(0f, 1f, -20f));
         host.Get<Fighting>(0).PickUpWeapon(sniper.id, sniper.gameObject);
