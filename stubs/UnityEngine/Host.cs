@@ -49,11 +49,11 @@ namespace UnityEngine
         JoystickButton15, JoystickButton16, JoystickButton17, JoystickButton18, JoystickButton19,
     }
 
-    /// <summary>Screen size in pixels; the host may set it (default 1280x720).</summary>
+    /// <summary>Screen size in pixels; the host may set it (default 1920x1080, where the menu leaves room for the toast below it).</summary>
     public partial class Screen
     {
-        public static int width { get; set; } = 1280;
-        public static int height { get; set; } = 720;
+        public static int width { get; set; } = 1920;
+        public static int height { get; set; } = 1080;
     }
 
     public partial class Application

@@ -65,7 +65,7 @@ namespace UnityEngine
             Input.Clear();
             GUI.Clear();
             Physics.ResetState();
-            Screen.width = 1280; Screen.height = 720;
+            Screen.width = 1920; Screen.height = 1080;
         }
 
         static void RunStarts()
