@@ -19,7 +19,6 @@ public sealed class Host
 {
     /// <summary>The game folder: loader config under BepInEx/config, persistent data under data.</summary>
     public readonly string Home;
-    public readonly List<BaseUnityPlugin> Plugins = new();
 
     readonly HashSet<KeyCode> keys = new();
     readonly Dictionary<InputDevice, HashSet<InputControlType>> buttons = new();
@@ -66,7 +65,6 @@ public sealed class Host
             UnityEngine.Object.DontDestroyOnLoad(go);
             var p = (BaseUnityPlugin)go.AddComponent(t);
             loaded.Add(p);
-            Plugins.Add(p);
         }
         return loaded;
     }
