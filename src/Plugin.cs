@@ -114,6 +114,18 @@ public sealed class Plugin : BaseUnityPlugin
         bool pad = device != null && device != InputDevice.Null;
         bool keyM = Input.GetKeyDown(KeyCode.F7) || Input.GetKeyDown(KeyCode.M);   // F7 is the backup key
 
+        // F4 picks who, F5 (Shift+F5 back) steps their skin, menu open or closed.
+        if (Input.GetKeyDown(KeyCode.F4)) { who = (who + 1) % (Everyone + 1); Toast("Changing " + WhoName(who) + "!"); }
+        if (Input.GetKeyDown(KeyCode.F5))
+        {
+            int dir = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift) ? -1 : 1;
+            string look = null;
+            // For Everyone the toast names the last fighter's skin; otherwise the first's.
+            ForTargets(p => { p.SetSkin(p.Skin + dir); if (look == null || who >= Everyone) look = PlusSkins.Get(p.Skin).Name; }, a => { });
+            if (look != null) Toast(WhoName(who) + " looks like " + look + "!");
+        }
+        if (Input.GetKeyDown(KeyCode.F6)) Toast("PLUS weapons fall into the arena. Grab one!");
+
         // JoystickButton6 is a raw Unity button read, checked alongside InControl's Back control,
         // so either can toggle the menu.
         if (keyM || Input.GetKeyDown(KeyCode.JoystickButton6) || (pad && device.GetControl(InputControlType.Back).WasPressed))

@@ -659,4 +659,9 @@ namespace StickFightPlus
             }
         }
     }
+
+    internal static class PlusWeaponId
+    {
+        public const int Off = 0, Megablaster = 1, RocketFists = 2, BouncyGun = 3, GravityGun = 4, SuperSword = 5;
+    }
 }

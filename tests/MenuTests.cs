@@ -66,6 +66,22 @@ public class MenuTests
     }
 
     [Fact]
+    public void HotkeysPickWhoAndStepTheirSkin()
+    {
+        var host = Session.Start();
+        host.JoinKeyboard();
+        host.Wait(30);
+        host.Key(KeyCode.F5);
+        Assert.Equal((1, 1, "Player 1 looks like Gold!"), (host.Get<PlusFighter>(0).Skin, Session.Saved("Skins", 1), Session.Toast()));
+        host.Key(KeyCode.LeftShift, KeyCode.F5);
+        Assert.Equal((0, 0), (host.Get<PlusFighter>(0).Skin, Session.Saved("Skins", 1)));
+        host.Key(KeyCode.F4);
+        Assert.Equal("Changing Player 2!", Session.Toast());
+        host.Key(KeyCode.F5);
+        Assert.Equal("Player 2 has not joined yet!", Session.Toast());
+    }
+
+    [Fact]
     public void HelpToastAndReadyBadgeShow()
     {
         var host = Session.Start();
