@@ -21,7 +21,7 @@ public sealed class Host
     public readonly string Home;
 
     readonly HashSet<KeyCode> keys = new();
-    readonly Dictionary<InputDevice, HashSet<InputControlType>> buttons = new();
+    readonly Dictionary<InputDevice, Dictionary<InputControlType, float>> buttons = new();
     int pads;
 
     public Host(string home)
@@ -81,7 +81,7 @@ public sealed class Host
     public void Frame()
     {
         foreach (var d in InputManager.Devices)
-            d.Feed(buttons.TryGetValue(d, out var b) ? b : (IEnumerable<InputControlType>)Array.Empty<InputControlType>());
+            d.Feed(buttons.TryGetValue(d, out var b) ? b : null);
         Input.Held.Clear();
         Input.Held.UnionWith(keys);
         keys.Clear(); buttons.Clear();
@@ -97,21 +97,26 @@ public sealed class Host
         Frame(); Frame();
     }
 
-    /// <summary>Presses the buttons on the pad for one frame, then releases them for one; the pad becomes the active one.</summary>
-    public void Pad(InputDevice pad, params InputControlType[] pressed)
+    /// <summary>
+    /// Holds the controls on player P's pad at their values (a button 1, a stick -1 to 1) for one
+    /// frame, then releases them for one; the pad becomes the active one.
+    /// </summary>
+    public void Pad(int player, IReadOnlyDictionary<InputControlType, float> held)
     {
-        if (!buttons.TryGetValue(pad, out var b)) buttons[pad] = b = new HashSet<InputControlType>();
-        b.UnionWith(pressed);
+        var pad = Player(player).PlayerActions?.Device;
+        if (pad == null) throw new ArgumentException("player " + player + " has no pad");
+        if (!buttons.TryGetValue(pad, out var b)) buttons[pad] = b = new Dictionary<InputControlType, float>();
+        foreach (var (control, value) in held) b[control] = value;
         InputManager.ActiveDevice = pad;
         Frame(); Frame();
     }
 
-    /// <summary>The same for the pad of player P.</summary>
+    /// <summary>Presses these buttons (or pushes these sticks up or right) on player P's pad.</summary>
     public void Pad(int player, params InputControlType[] pressed)
     {
-        var pad = Player(player).PlayerActions?.Device;
-        if (pad == null) throw new ArgumentException("player " + player + " has no pad");
-        Pad(pad, pressed);
+        var held = new Dictionary<InputControlType, float>();
+        foreach (var p in pressed) held[p] = 1f;
+        Pad(player, held);
     }
 
     // ---- players ------------------------------------------------------------
@@ -288,6 +293,14 @@ public sealed class Host
               .Append(" layer ").Append(torso ? torso.gameObject.layer : c.gameObject.layer)
               .Append(" limbs ").Append(Show(torso && torso.GetComponent<LineRenderer>() ? torso.GetComponent<LineRenderer>().sharedMaterial : null))
               .Append('\n');
+            // What each part shows after a hit flash: a sprite's colour and start colour, else the start material.
+            sb.Append("  flashers");
+            foreach (var f in c.GetComponentsInChildren<SetColorWhenDamaged>(true))
+            {
+                var sprite = f.GetComponent<SpriteRenderer>();
+                sb.Append(' ').Append(f.name).Append(sprite ? " sprite " + C(sprite.color) + " start " + C(f.startColor) : " start " + Show(f.startMat)).Append(';');
+            }
+            sb.Append('\n');
             var shown = new List<Component>(c.GetComponents<Component>());
             // The held weapon's numbers too, so a tuned copy shows.
             if (fighting && fighting.weapon) shown.Add(fighting.weapon);

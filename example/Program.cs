@@ -63,9 +63,10 @@ public static class Program
                 host.Key(keys.ToArray());
                 break;
             case "pad":
-                var buttons = new List<InputControlType>();
-                for (var i = 2; i < w.Length; i++) buttons.Add(Enum.Parse<InputControlType>(w[i], true));
-                host.Pad(I(Arg(w, 1)), buttons.ToArray());
+                // A leading '-' pushes a stick the other way (down or left).
+                var buttons = new Dictionary<InputControlType, float>();
+                for (var i = 2; i < w.Length; i++) buttons[Enum.Parse<InputControlType>(w[i].TrimStart('-'), true)] = w[i].StartsWith('-') ? -1f : 1f;
+                host.Pad(I(Arg(w, 1)), buttons);
                 break;
             case "drop":
                 var pu = host.Drop(I(Arg(w, 1)), w.Length > 3 ? new Vector3(0f, N(w[3]), N(w[2])) : null);

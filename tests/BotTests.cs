@@ -48,7 +48,8 @@ public class BotTests
     public void OtherBotsGetARandomSkinAndSuper()
     {
         var host = Session.Start();
-        for (var i = 0; i < 6; i++) { var c = host.JoinPad(); c.isAI = true; }
+        Random.InitState(19);   // rolls on which a range from 0 would give Normal and None
+        for (var i = 0; i < 8; i++) { var c = host.JoinPad(); c.isAI = true; }
         host.Wait(30);
         foreach (var c in Example.Host.Handler.players)
         {

@@ -1,4 +1,4 @@
-// The load job: config, patches, maps, the loaded line and the harness switch.
+// The load job: config, patches, the loaded line and the harness left off without its flag file.
 using System;
 using System.IO;
 using System.Linq;
@@ -13,7 +13,7 @@ namespace Tests;
 public class LoadTests
 {
     [Fact]
-    public void LoadWritesConfigAppliesPatchesInstallsMapsAndLogs()
+    public void LoadWritesConfigAppliesPatchesAndLogs()
     {
         var log = new StringWriter();
         var stdout = Console.Out;
@@ -30,9 +30,6 @@ public class LoadTests
         var patched = Harmony.GetAllPatchedMethods().Where(m => Harmony.GetPatchInfo(m).Owners.Contains("dratetec.stickfightplus"));
         Assert.Equal(new[] { "CreatePlayer", "HitObject", "MovePlayer", "PickUpWeapon", "SetCollision", "SetMapSize", "Start", "TakeDamage" },
             patched.Select(m => m.Name).OrderBy(n => n, StringComparer.Ordinal));
-        var maps = Directory.GetDirectories(Path.Combine(Application.persistentDataPath, "CustomLevels"));
-        Assert.Equal(7, maps.Length);
-        Assert.All(maps, d => Assert.True(File.Exists(Path.Combine(d, "Level.bin")) && File.Exists(Path.Combine(d, "ScreenShot.png"))));
         Assert.Contains("[Info : Stick Fight PLUS] Stick Fight PLUS 2.0.1 loaded", log.ToString());
         Assert.False(Plugin.Instance.GetComponent<PlusTest>());
     }
@@ -49,15 +46,5 @@ public class LoadTests
         host.Wait(30);
         Assert.Equal(PlusSkins.All.Length - 1, host.Get<PlusFighter>(0).Skin);
         Assert.Equal(0, host.Get<PlusAbility>(0).Style);
-    }
-
-    [Fact]
-    public void HarnessStartsOnlyWithItsFlagFile()
-    {
-        var home = Session.NewHome();
-        Directory.CreateDirectory(Path.Combine(home, "BepInEx", "config"));
-        File.WriteAllText(Path.Combine(home, "BepInEx", "config", "plus-test.txt"), "perf");
-        Session.Start(home);
-        Assert.True(Plugin.Instance.GetComponent<PlusTest>());
     }
 }

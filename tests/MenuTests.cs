@@ -1,4 +1,5 @@
 // Fighter setup and the PLUS menu, driven by keys and pads as the players drive them.
+using System.Collections.Generic;
 using HarmonyLib;
 using InControl;
 using StickFightPlus;
@@ -35,7 +36,7 @@ public class MenuTests
         Assert.Contains("Player 2  (YOU)", host.Screen());
         host.Pad(1, InputControlType.DPadUp);
         host.Pad(1, InputControlType.DPadRight);
-        host.Pad(1, InputControlType.DPadDown);
+        host.Pad(1, new Dictionary<InputControlType, float> { [InputControlType.LeftStickY] = -1f });   // the stick down: to LOOK
         host.Pad(1, InputControlType.DPadRight);
         Assert.Equal("Player 3 has not joined yet!", Session.Toast());
 

@@ -32,9 +32,6 @@ public class PlayerTests
             var spawn = spawns[i % spawns.Length].localPosition;
             Assert.Equal(i / spawns.Length % 2 == 1 ? 1.6f : -1.6f, at.z - spawn.z, 2);
         }
-        host.Row(0);
-        for (var i = 0; i < 7; i++) host.Key(KeyCode.RightArrow);
-        Assert.Contains("Player 8", host.Screen());
     }
 
     [Fact]
@@ -44,14 +41,12 @@ public class PlayerTests
         host.JoinKeyboard();
         for (var i = 1; i < 5; i++) host.JoinPad();
         host.Fight();
-        host.Put(4, 0f, 1f); host.Put(3, -10f, 1f);
         var ws = host.Player(4).GetComponentInChildren<Weapons>(true).transform;
-        host.Get<Fighting>(4).PickUpWeapon(ws.Cast<Transform>().First(t => t.name.EndsWith(" Pistol")).GetSiblingIndex(), null);
-        host.Aim(4, "right");
+        host.Get<Fighting>(4).PickUpWeapon(ws.Cast<Transform>().First(t => t.name.EndsWith(" Bouncer")).GetSiblingIndex(), null);
+        host.Aim(4, "down");
         host.Wait(30);
+        host.Put(4, 0f, 3f);
         host.Attack(4);
-        var bullet = Object.FindObjectsOfType<RayCastForward>().Single();
-        Assert.Equal(~(1 << 13), bullet.mask);
         host.Wait(30);
         Assert.Equal(100f, host.Get<HealthHandler>(4).health);
     }

@@ -77,7 +77,7 @@ public class PowerTests
     }
 
     [Fact]
-    public void GravityBulletsAreSlowPullAndGoAndBouncyBulletsBounceTenTimes()
+    public void GravityBulletsAreSlowPullAndGoAndBouncyBulletsBounceOffTheGround()
     {
         var host = Line();
         host.Put(1, -6f, 1f);
@@ -93,9 +93,13 @@ public class PowerTests
         Assert.False(bullet);
 
         PlusWeapons.Give(host.Player(0), 3, true);
+        host.Aim(0, "down");
         host.Wait(40);
         host.Attack(0);
-        Assert.Equal(10, Assert.Single(Bullets()).GetComponent<ProjectileBounce>().bounces);
+        var bounce = Assert.Single(Bullets()).GetComponent<ProjectileBounce>();
+        host.Wait(5);
+        Assert.True(bounce);
+        Assert.Equal(9, bounce.bounces);
     }
 
     [Fact]

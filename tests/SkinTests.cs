@@ -1,4 +1,4 @@
-// Skins: body colours, hats, stars and capes, and the way back to the game's own look.
+// Skins: body colours (lines, sprite and flashers), hats, stars and capes, and the way back to the game's own look.
 using System.Linq;
 using StickFightPlus;
 using UnityEngine;
@@ -21,6 +21,9 @@ public class SkinTests
         var info = host.Get<CharacterInformation>(0);
         var ownMat = info.myMaterial;
         var head = host.Player(0).GetComponentInChildren<Head>().transform;
+        var sprite = head.GetComponent<SpriteRenderer>();
+        var ownColour = sprite.color;
+        var fist = host.Player(0).GetComponentInChildren<RightHand>().GetComponent<SetColorWhenDamaged>();
 
         host.Row(1);
         for (var skin = 1; skin < PlusSkins.All.Length; skin++)
@@ -30,6 +33,8 @@ public class SkinTests
             Assert.Equal(skin, host.Get<PlusFighter>(0).Skin);
             Assert.All(limbs, l => Assert.Same(info.myMaterial, l.sharedMaterial));
             if (s.Mode == 0) Assert.Equal(s.Main, info.myMaterial.color);
+            Assert.Equal(info.myMaterial.color, sprite.color);
+            Assert.Same(info.myMaterial, fist.startMat);
             var hat = Object.FindObjectsOfType<MeshFilter>().Where(f => f.name == "PlusDeco_" + s.Hat).ToList();
             Assert.Single(hat);
             Assert.True(hat[0].transform.position.y >= head.position.y);
@@ -42,6 +47,11 @@ public class SkinTests
         host.Wait(30);
         Assert.NotEqual(before, info.myMaterial.color);
 
+        host.Hurt(0, 10f);   // the game's hit flash keeps the sprite for 0.12 s
+        Assert.Equal(Color.white, sprite.color);
+        host.Wait(8);
+        Assert.Equal(info.myMaterial.color, sprite.color);
+
         host.Hurt(0, 999f);
         host.Wait(2);
         Assert.Equal(0, Live("PlusDeco_"));
@@ -52,5 +62,6 @@ public class SkinTests
         host.Wait(40);
         Assert.Equal(own, limbs.Select(l => l.sharedMaterial).ToArray());
         Assert.Same(ownMat, info.myMaterial);
+        Assert.Equal((ownColour, ownColour, ownMat), (sprite.color, head.GetComponent<SetColorWhenDamaged>().startColor, fist.startMat));
     }
 }

@@ -70,13 +70,15 @@ public class WeaponTests
         host.JoinKeyboard();
         host.Fight();
         var names = host.Player(0).GetComponentInChildren<Weapons>(true).transform.Cast<Transform>().Select(t => t.name).ToList();
-        int rpg = names.FindIndex(n => n.EndsWith("RPG")), pistol = names.FindIndex(n => n.EndsWith("Pistol"));
+        int rpg = names.FindIndex(n => n.EndsWith("RPG")), pistol = names.FindIndex(n => n.EndsWith("Pistol")), shield = names.FindIndex(n => n.EndsWith("Shield"));
         Random.InitState(1);
         for (var i = 0; i < 40; i++) host.Drop(pistol, new Vector3(0f, 1f, 20f + i));
+        for (var i = 0; i < 10; i++) host.Drop(shield, new Vector3(0f, 1f, 70f + i));   // never swings: no PLUS version
         host.Wait(60);
         var loose = Object.FindObjectsOfType<WeaponPickUp>();
         int plus = loose.Count(p => p.GetComponent<PlusPickup>());
         Assert.InRange(plus, 10, 30);
+        Assert.DoesNotContain(loose, p => p.id == shield && p.GetComponent<PlusPickup>());
         var one = loose.First(p => p.GetComponent<PlusPickup>());
         Assert.Contains("[PLUS ", one.name);
         Assert.Equal(new Color(1f, 0.78f, 0.04f, 1f), one.GetComponentInChildren<Renderer>().sharedMaterial.color);

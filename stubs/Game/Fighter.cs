@@ -357,7 +357,7 @@ public class SetColorWhenDamaged : MonoBehaviour
     public Material startMat;
     public Color startColor = Color.white;
 
-    const float FlashTime = 0.1f;
+    const float FlashTime = 0.2f;
     Renderer look;
     SpriteRenderer sprite;
     Material flashMat;

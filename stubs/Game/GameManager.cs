@@ -96,7 +96,12 @@ public class ControllerHandler : MonoBehaviour
         c.playerID = id;
         c.SetCollision(true);
         var m = colors[id % colors.Length];
-        foreach (var line in go.GetComponentsInChildren<LineRenderer>(true)) line.sharedMaterial = m;
+        foreach (var part in go.GetComponentsInChildren<BodyPart>(true))
+        {
+            var look = part.GetComponent<Renderer>();
+            if (look is SpriteRenderer sprite) sprite.color = m.color;
+            else if (look) look.sharedMaterial = m;
+        }
         foreach (var f in go.GetComponentsInChildren<SetColorWhenDamaged>(true)) f.startMat = m;
         go.GetComponent<CharacterInformation>().myMaterial = m;
         players.Add(c);
@@ -114,11 +119,25 @@ public class GameManager : MonoBehaviour
     public static bool stillInMenu = true;
     public MapInfo currentMapInfo;
 
+    /// <summary>When the next weapon falls into the fight.</summary>
+    float nextDrop;
+    const float DropEvery = 4f;
+
     /// <summary>The game's own stage: its size and spawn points (z across, y up).</summary>
     const float StageSize = 10f;
     static readonly Vector3[] StageSpawns = { new(0f, 2f, -6f), new(0f, 2f, 6f), new(0f, 2f, -2f), new(0f, 2f, 2f) };
 
     void Awake() => Instance = this;
+
+    /// <summary>Every few seconds of a fight a random weapon falls into the arena, above a spawn point.</summary>
+    void Update()
+    {
+        if (!inFight || Time.time < nextDrop || !currentMapInfo) return;
+        nextDrop = Time.time + DropEvery;
+        var weapons = GetComponent<ControllerHandler>().playerPrefab.GetComponentInChildren<Weapons>(true).transform;
+        var spawns = currentMapInfo.spawnPoints;
+        SpawnWeapon(UnityEngine.Random.Range(0, weapons.childCount), spawns[UnityEngine.Random.Range(0, spawns.Length)].position + Vector3.up * 6f);
+    }
 
     /// <summary>
     /// Builds the game once: the object holding ControllerHandler (colours, fighter prefab) and
@@ -177,6 +196,7 @@ public class GameManager : MonoBehaviour
         }
         inFight = true;
         stillInMenu = false;
+        nextDrop = Time.time + DropEvery;
     }
 
     static MapInfo Stage(out float size)

@@ -1,5 +1,6 @@
 // Stand-in for the host game's fighter and bullet prefabs, built in code as assets (plain stand-in).
 using UnityEngine;
+using UnityEngine.Events;
 
 /// <summary>Builds the fighter prefab, its weapons and their bullets.</summary>
 internal static class Prefabs
@@ -32,10 +33,10 @@ internal static class Prefabs
         var root = GameObject.CreatePrefab("Player");
         var t = root.transform;
         var white = Colour("Fighter", Color.white);
-        Part<Torso>(t, "Torso", Vector3.zero, 0.5f, white);
-        Part<Head>(t, "Head", new Vector3(0f, 0.9f, 0f), 0.35f, white);
-        Part<LeftHand>(t, "LeftHand", new Vector3(0f, 0.1f, -0.55f), 0.2f, white);
-        Part<RightHand>(t, "RightHand", new Vector3(0f, 0.1f, 0.55f), 0.2f, white);
+        Part<Torso, LineRenderer>(t, "Torso", Vector3.zero, 0.5f, white);
+        Part<Head, SpriteRenderer>(t, "Head", new Vector3(0f, 0.9f, 0f), 0.35f, white);
+        Part<LeftHand, MeshRenderer>(t, "LeftHand", new Vector3(0f, 0.1f, -0.55f), 0.2f, white);
+        Part<RightHand, MeshRenderer>(t, "RightHand", new Vector3(0f, 0.1f, 0.55f), 0.2f, white);
         Child(t, "AimTarget", Vector3.zero).AddComponent<AimTarget>();
         var weapons = Child(t, "Weapons", new Vector3(0f, 0f, 0.8f));
         weapons.AddComponent<Weapons>();
@@ -48,7 +49,8 @@ internal static class Prefabs
         return root;
     }
 
-    static void Part<T>(Transform root, string name, Vector3 at, float radius, Material colour) where T : Component
+    /// <summary>A body part drawn by its renderer: the torso a line, the head a sprite, the fists meshes.</summary>
+    static void Part<T, TLook>(Transform root, string name, Vector3 at, float radius, Material colour) where T : Component where TLook : Renderer
     {
         var go = Child(root, name, at);
         go.AddComponent<T>();
@@ -58,11 +60,14 @@ internal static class Prefabs
         body.drag = body.isKinematic ? 0f : 1.5f;
         go.AddComponent<Collider>().radius = radius;
         go.AddComponent<BodyPart>();
-        var line = go.AddComponent<LineRenderer>();
-        line.sharedMaterial = colour;
-        line.useWorldSpace = true;
-        line.positionCount = 2;
-        line.startWidth = line.endWidth = 0.2f;
+        var look = go.AddComponent<TLook>();
+        look.sharedMaterial = colour;
+        if (look is LineRenderer line)
+        {
+            line.useWorldSpace = true;
+            line.positionCount = 2;
+            line.startWidth = line.endWidth = 0.2f;
+        }
         go.AddComponent<SetColorWhenDamaged>();
     }
 
@@ -83,6 +88,8 @@ internal static class Prefabs
         Melee(weapons, "Golden Sword", new Color(1f, 0.8f, 0.1f), 0.35f, 0.45f, 45f);
         Melee(weapons, "Spear", new Color(0.6f, 0.45f, 0.25f), 0.4f, 0.5f, 35f);
         Melee(weapons, "Stick", new Color(0.5f, 0.35f, 0.2f), 0.25f, 0.35f, 15f);
+        // A shield never swings: it only shoves.
+        Melee(weapons, "Shield", new Color(0.55f, 0.6f, 0.7f), 0f, 0.6f, 0f);
     }
 
     /// <summary>A weapon child "index Name", inactive, with its muzzle and its own coloured renderer.</summary>
@@ -131,8 +138,16 @@ internal static class Prefabs
         hit.damage = damage;
         hit.force = force;
         hit.torsoForce = force * 0.8f;
-        go.AddComponent<RayCastForward>().speed = speed;
-        if (bounces > 0) go.AddComponent<ProjectileBounce>().bounces = bounces;
+        var fwd = go.AddComponent<RayCastForward>();
+        fwd.speed = speed;
+        if (bounces > 0)
+        {
+            var bounce = go.AddComponent<ProjectileBounce>();
+            bounce.bounces = bounces;
+            bounce.rayCaster = fwd;
+            bounce.collision = hit;
+            bounce.bounceEvent = new UnityEvent();
+        }
         return go;
     }
 }

@@ -163,14 +163,16 @@ public class ProjectileCollision : MonoBehaviour
     internal static Quaternion Facing(Vector3 dir) =>
         Quaternion.LookRotation(dir, Mathf.Abs(dir.y) > 0.9f ? Vector3.forward : Vector3.up);
 
-    /// <summary>The bullet skips its shooter's layer (unless its mask is fixed) and lasts a few seconds.</summary>
+    /// <summary>
+    /// The bullet skips the layer the game gives its shooter (12 for AI, else 8 + playerID, as
+    /// SetCollision does) unless its mask is fixed, and lasts a few seconds.
+    /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     void Start()
     {
         bounce = GetComponent<ProjectileBounce>();
         var fwd = GetComponent<RayCastForward>();
-        var part = damager ? damager.GetComponentInChildren<BodyPart>(true) : null;
-        if (fwd && part && !fwd.dontChangeMask) fwd.mask = ~(1 << part.gameObject.layer);
+        if (fwd && damager && !fwd.dontChangeMask) fwd.mask = ~(1 << (damager.isAI ? 12 : 8 + damager.playerID));
         Destroy(gameObject, Life);
     }
 
@@ -235,20 +237,15 @@ public class ProjectileBounce : MonoBehaviour
     public int bounces = 3;
     /// <summary>After a bounce the bullet can hit its own shooter too.</summary>
     public bool loseTeamOnBounce;
-    RayCastForward rayCaster;
-    ProjectileCollision collision;
-    UnityEvent bounceEvent;
+    /// <summary>Linked where the bullet prefab is built; a bounce added later has none of them.</summary>
+    internal RayCastForward rayCaster;
+    internal ProjectileCollision collision;
+    internal UnityEvent bounceEvent;
 
-    void Awake()
-    {
-        rayCaster = GetComponent<RayCastForward>();
-        collision = GetComponent<ProjectileCollision>();
-        bounceEvent ??= new UnityEvent();
-    }
-
-    /// <summary>Uses up a bounce and turns the bullet about the hit's normal.</summary>
+    /// <summary>Tells the bounce's listeners, uses up a bounce and turns the bullet about the hit's normal.</summary>
     internal void Bounce(RaycastHit hit)
     {
+        bounceEvent.Invoke();
         bounces--;
         var n = hit.normal;
         var d = transform.forward;
@@ -257,7 +254,6 @@ public class ProjectileBounce : MonoBehaviour
         if (d.sqrMagnitude < 1e-6f) d = n;
         transform.position = hit.point + n * 0.01f;
         transform.rotation = ProjectileCollision.Facing(d.normalized);
-        if (loseTeamOnBounce && rayCaster) rayCaster.mask = ~0;
-        bounceEvent?.Invoke();
+        if (loseTeamOnBounce) rayCaster.mask = ~0;
     }
 }

@@ -12,20 +12,20 @@ public enum InputControlType
     LeftBumper, RightBumper, LeftTrigger, RightTrigger
 }
 
-/// <summary>One button or axis; an axis pressed as a button reads 1.</summary>
+/// <summary>One button or axis: a button reads 1 while held, an axis from -1 to 1.</summary>
 public sealed class InputControl
 {
     public readonly InputControlType Type;
-    bool now, last;
+    float now, last;
 
     public InputControl(InputControlType type) { Type = type; }
 
-    public bool IsPressed => now;
+    public bool IsPressed => now != 0f;
     /// <summary>Pressed this frame and not the frame before.</summary>
-    public bool WasPressed => now && !last;
-    public float Value => now ? 1f : 0f;
+    public bool WasPressed => now != 0f && last == 0f;
+    public float Value => now;
 
-    internal void Set(bool pressed) { last = now; now = pressed; }
+    internal void Set(float value) { last = now; now = value; }
 }
 
 /// <summary>A pad. The host feeds it once a frame with the buttons held in that frame.</summary>
@@ -56,16 +56,16 @@ public class InputDevice
     public InputControl RightBumper => GetControl(InputControlType.RightBumper);
 
     /// <summary>
-    /// One frame of input: the given buttons are held, all others are up. A pad with any button
-    /// held becomes InputManager.ActiveDevice.
+    /// One frame of input: the given controls read their values (a button 1, a stick -1 to 1),
+    /// all others are up. A pad with any control held becomes InputManager.ActiveDevice.
     /// </summary>
-    public void Feed(IEnumerable<InputControlType> pressed)
+    public void Feed(IReadOnlyDictionary<InputControlType, float> held)
     {
         if (this == Null) return;
-        var set = pressed == null ? new HashSet<InputControlType>() : new HashSet<InputControlType>(pressed);
-        foreach (var t in set) GetControl(t);
-        foreach (var c in controls.Values) c.Set(set.Contains(c.Type));
-        if (set.Count > 0) InputManager.ActiveDevice = this;
+        held ??= new Dictionary<InputControlType, float>();
+        foreach (var t in held.Keys) GetControl(t);
+        foreach (var c in controls.Values) c.Set(held.TryGetValue(c.Type, out var v) ? v : 0f);
+        if (held.Count > 0) InputManager.ActiveDevice = this;
     }
 
     public override string ToString() => Name;

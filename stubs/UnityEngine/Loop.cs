@@ -326,13 +326,15 @@ namespace UnityEngine
         internal static void Clear() { foreach (var c in running.ToArray()) Stop(c); }
     }
 
-    /// <summary>Frame time; everything advances with Engine.Step.</summary>
+    /// <summary>Frame time, which advances with Engine.Step; realtimeSinceStartup is the wall clock since start.</summary>
     public partial class Time
     {
+        static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup { get; private set; }
+        public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
         public static float fixedDeltaTime { get; set; } = Engine.FrameTime;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
@@ -342,7 +344,6 @@ namespace UnityEngine
             deltaTime = dt * timeScale;
             time += deltaTime;
             unscaledTime += dt;
-            realtimeSinceStartup += dt;
             frameCount = Engine.Frame;
         }
     }

@@ -326,11 +326,11 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Seedable generator (xorshift128); the default seed is fixed so runs repeat.</summary>
+    /// <summary>Seedable generator (xorshift128), seeded afresh at each start.</summary>
     public static partial class Random
     {
         static uint s0, s1, s2, s3;
-        static Random() { InitState(12345); }
+        static Random() { InitState(Environment.TickCount ^ Environment.ProcessId); }
 
         public static void InitState(int seed)
         {
