@@ -129,14 +129,16 @@ public class GameManager : MonoBehaviour
 
     void Awake() => Instance = this;
 
-    /// <summary>Every few seconds of a fight a random weapon falls into the arena, above a spawn point.</summary>
+    /// <summary>Every few seconds of a fight a random weapon falls into the arena, somewhere between two spawn points.</summary>
     void Update()
     {
         if (!inFight || Time.time < nextDrop || !currentMapInfo) return;
         nextDrop = Time.time + DropEvery;
         var weapons = GetComponent<ControllerHandler>().playerPrefab.GetComponentInChildren<Weapons>(true).transform;
         var spawns = currentMapInfo.spawnPoints;
-        SpawnWeapon(UnityEngine.Random.Range(0, weapons.childCount), spawns[UnityEngine.Random.Range(0, spawns.Length)].position + Vector3.up * 6f);
+        var from = spawns[UnityEngine.Random.Range(0, spawns.Length)].position;
+        var to = spawns[UnityEngine.Random.Range(0, spawns.Length)].position;
+        SpawnWeapon(UnityEngine.Random.Range(0, weapons.childCount), Vector3.Lerp(from, to, UnityEngine.Random.value) + Vector3.up * 6f);
     }
 
     /// <summary>
