@@ -16,7 +16,6 @@ public class HarnessTests
         File.WriteAllText(Path.Combine(config, "plus-test.txt"), mode);
         var log = Path.Combine(config, "plus-test-log.txt");
         var host = Session.Start(home);
-        UnityEngine.Random.InitState(1);
         var until = Stopwatch.StartNew();
         while (until.Elapsed.TotalSeconds < seconds && !(File.Exists(log) && File.ReadAllText(log).Contains("test done"))) host.Wait(60);
         return File.ReadAllText(log);

@@ -1,5 +1,5 @@
 // Starts a fresh game with the mod loaded as the loader loads it; the mod's patches and the
-// stand-ins' state are process-wide, so every start first undoes the run before it.
+// stand-ins' state are process-wide, so every start first undoes the run before it and seeds the rolls.
 using System;
 using System.IO;
 using BepInEx;
@@ -23,6 +23,7 @@ static class Session
     {
         new Harmony("dratetec.stickfightplus").UnpatchAll("dratetec.stickfightplus");
         Host.Reset();
+        UnityEngine.Random.InitState(1);   // the same rolls every run, so a test repeats
         StickFightBuddy.Plugin.Instance = null;
         Traverse.Create(typeof(PlusMorePlayers)).Field("matrixDone").SetValue(false);
         var host = new Host(home ?? NewHome());
