@@ -195,7 +195,11 @@ namespace StickFightPlus {
                 applied = PlusSkins.Get(f.Skin).Name;
                 if (c.playerID >= 0 && c.playerID < 4) savedSkin[c.playerID].Value = f.Skin;
             }
-            SkinDef first = PlusSkins.Get(targets[0].GetComponent<PlusFighter>().Skin);
+            // A fighter the 0.4 s scan has not reached yet has no PlusFighter: with none changed
+            // there is nothing to tell, and under Everyone the first may still lack one.
+            if (applied.Length == 0) return;
+            PlusFighter firstFighter = targets[0].GetComponent<PlusFighter>();
+            SkinDef first = PlusSkins.Get(firstFighter != null ? firstFighter.Skin : 0);
             // For Everyone the toast names the skin of the last controller processed; for a single
             // player it names the first target's skin.
             Toast(WhoNames[who] + " looks like " + (who == 4 ? applied : first.Name) + "!");

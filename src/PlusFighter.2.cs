@@ -38,7 +38,7 @@ public sealed class PlusFighter : MonoBehaviour {
     private LineRenderer cape;
     private Vector3[] capeP;
     private bool fistsOn;
-    private float lastShot = 99f, lastPunch = 99f, lastBoom;
+    private float lastShot = -1f, lastPunch = 99f, lastBoom;
     private int swings;
     private Transform muzzle;
 
@@ -65,7 +65,14 @@ public sealed class PlusFighter : MonoBehaviour {
         Grab();
     }
 
-    private void OnDestroy() { ClearDeco(); }
+    private void OnDestroy() {
+        ClearDeco();
+        // The copied materials are this fighter's own, so they go with it.
+        if (bodyMat) Destroy(bodyMat);
+        if (hatMat) Destroy(hatMat);
+        if (capeMat) Destroy(capeMat);
+        if (glowMat) Destroy(glowMat);
+    }
 
     private void Grab() {
         List<LineRenderer> l = new List<LineRenderer>();
@@ -74,6 +81,11 @@ public sealed class PlusFighter : MonoBehaviour {
         List<SpriteRenderer> s = new List<SpriteRenderer>();
         foreach (SpriteRenderer x in GetComponentsInChildren<SpriteRenderer>(true))
             if (Body(x.transform) && x.transform.tag != "DontChangeColor") s.Add(x);
+        // A regrab keeps each part's own original; a new part's original is the look it came with.
+        if (savedOriginals) {
+            origLineMats = l.ConvertAll(x => { int o = Array.IndexOf(lines, x); return o >= 0 ? origLineMats[o] : x.sharedMaterial; }).ToArray();
+            origSpriteCols = s.ConvertAll(x => { int o = Array.IndexOf(sprites, x); return o >= 0 ? origSpriteCols[o] : x.color; }).ToArray();
+        }
         lines = l.ToArray(); sprites = s.ToArray();
         flashers = GetComponentsInChildren<SetColorWhenDamaged>(true);
         if (savedOriginals) return;
@@ -320,20 +332,20 @@ public sealed class PlusFighter : MonoBehaviour {
     // again, a fresh swing of the arm.
     private void Update() {
         if (!me || !fighting) return;
-        if (Power == 0) { lastShot = 99f; lastPunch = fighting.sincePunch; return; }
+        if (Power == 0) { lastShot = -1f; lastPunch = fighting.sincePunch; return; }
         // An AI holding a power gets its control back.
         if (me.isAI && !me.HasControl) Traverse.Create(me).Field("mHasControl").SetValue(true);
         Weapon w = fighting.weapon;
         if (info.isDead) {
             // Dying ends the power.
             Power = 0; WeaponChild = -1;
-            lastShot = 99f; lastPunch = fighting.sincePunch;
+            lastShot = -1f; lastPunch = fighting.sincePunch;
             return;
         }
         if (w) {
             if (w.sinceShot < lastShot - 0.0001f) OnShot(w);
             lastShot = w.sinceShot;
-        } else lastShot = 99f;
+        } else lastShot = -1f;
         if (fighting.sincePunch < lastPunch - 0.0001f && Time.time - lastBoom > 0.08f) {
             lastBoom = Time.time;
             if (Power == 2 && w == null) RocketFists();

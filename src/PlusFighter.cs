@@ -44,8 +44,9 @@ namespace StickFightPlus
         SpriteRenderer[] sprites;
         SetColorWhenDamaged[] flashers;
         /// <summary>
-        /// These hold the snapshot from the first Grab. They restore Skin 0 exactly, and origMyMat
-        /// is the base every copied material is made from.
+        /// These hold each part's look from the Grab that first found it, parallel to lines and
+        /// sprites. They restore Skin 0 exactly, and origMyMat is the base every copied material is
+        /// made from.
         /// </summary>
         Material[] origLineMats;
         Color[] origSpriteCols;
@@ -79,7 +80,7 @@ namespace StickFightPlus
         bool fistsOn;
 
         // powers
-        float lastShot = 99f, lastPunch = 99f, lastBoom;
+        float lastShot = -1f, lastPunch = 99f, lastBoom;
         /// <summary>
         /// Counts sword waves; every third one is heavy.
         /// </summary>
@@ -125,6 +126,11 @@ namespace StickFightPlus
         void OnDestroy()
         {
             ClearDeco();
+            // The copied materials belong to this fighter alone, so they go with it.
+            if (bodyMat) Destroy(bodyMat);
+            if (hatMat) Destroy(hatMat);
+            if (capeMat) Destroy(capeMat);
+            if (glowMat) Destroy(glowMat);
         }
 
         void Grab()
@@ -136,6 +142,13 @@ namespace StickFightPlus
             List<SpriteRenderer> src = new List<SpriteRenderer>();
             foreach (SpriteRenderer s in GetComponentsInChildren<SpriteRenderer>(true))
                 if (Body(s.transform) && s.transform.tag != "DontChangeColor") src.Add(s);
+            // A regrab can find the parts in another order, or new ones: each part keeps its own
+            // original, and a new part's original is the look it came with.
+            if (savedOriginals)
+            {
+                origLineMats = ls.ConvertAll(l => { int o = System.Array.IndexOf(lines, l); return o >= 0 ? origLineMats[o] : l.sharedMaterial; }).ToArray();
+                origSpriteCols = src.ConvertAll(x => { int o = System.Array.IndexOf(sprites, x); return o >= 0 ? origSpriteCols[o] : x.color; }).ToArray();
+            }
             lines = ls.ToArray();
             sprites = src.ToArray();
 
@@ -479,9 +492,9 @@ namespace StickFightPlus
         void Update()
         {
             if (!me || !fighting) return;
-            // With no power, the timers are kept current so a power granted later does not read
-            // old values as a fresh shot or punch.
-            if (Power == 0) { lastShot = 99f; lastPunch = fighting.sincePunch; return; }
+            // With no power, the punch timer is kept current and the shot timer cleared to -1, which
+            // no weapon's timer falls below, so a power granted later reads no fresh shot or punch.
+            if (Power == 0) { lastShot = -1f; lastPunch = fighting.sincePunch; return; }
 
             // AI only moves or shoots while it holds control.
             if (me.isAI && !me.HasControl) Traverse.Create(me).Field("mHasControl").SetValue(true);
@@ -491,7 +504,7 @@ namespace StickFightPlus
             {
                 // A dead body loses its power.
                 Power = 0; WeaponChild = -1;
-                lastShot = 99f; lastPunch = fighting.sincePunch;
+                lastShot = -1f; lastPunch = fighting.sincePunch;
                 return;
             }
 
@@ -501,7 +514,7 @@ namespace StickFightPlus
                 if (w.sinceShot < lastShot - 0.0001f) OnShot(w);
                 lastShot = w.sinceShot;
             }
-            else lastShot = 99f;
+            else lastShot = -1f;
 
             // Punch powers fire at most once every 0.08 s.
             if (fighting.sincePunch < lastPunch - 0.0001f && Time.time - lastBoom > 0.08f)

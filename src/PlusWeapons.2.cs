@@ -70,6 +70,8 @@ namespace StickFightPlus
                 if (!holder || weaponId < 0 || weaponId >= holder.transform.childCount) continue;
 
                 string n = Clean(holder.transform.GetChild(weaponId).name);
+                foreach (PlusWeaponDef d in All)                      // one of our clones, named by its tag
+                    if (d.Power != 0 && n == Tag(d.Power).ToLower()) return d.Power;
                 if (n.Contains("sniper") || n.Contains("deagle") || n.Contains("revolver")) return 1;
                 if (n.Contains("bouncer") || n.Contains("balllauncher") || n.Contains("uzi")) return 3;
                 if (n.Contains("rpg")) return 2;                      // the Rocket Fists

@@ -53,6 +53,9 @@ public class PowerTests
         var plain = Assert.Single(Bullets());
         Assert.Equal(PrefabDamage(host), plain.damage);
         Assert.False(plain.GetComponent<PlusBulletTag>());
+        host.Get<PlusFighter>(0).Power = 1;   // granted after that shot, it fires no volley of its own
+        host.Frame();
+        Assert.DoesNotContain(Bullets(), b => b != plain);
     }
 
     [Fact]
