@@ -262,8 +262,7 @@ namespace StickFightPlus {
             string look = "-";
             List<Controller> targets = Targets();
             if (targets.Count > 0 && targets[0].GetComponent<PlusFighter>() != null) {
-                SkinDef d = PlusSkins.Get(targets[0].GetComponent<PlusFighter>().Skin);
-                look = d.Name;
+                look = PlusSkins.Get(targets[0].GetComponent<PlusFighter>().Skin).Name;
             }
 
             // always-on tiny help strip

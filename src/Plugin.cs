@@ -221,7 +221,7 @@ public sealed class Plugin : BaseUnityPlugin
     // reflection, and its bot count property tells whether it is new enough
     // for the add/remove controls to work.
     object squadMod;
-    System.Type squadType;
+    Type squadType;
     /// <summary>
     /// Finds the squad plugin type by full name in the loaded assemblies and caches its static
     /// Instance. The first assembly holding the type ends the search. While Instance is still null
@@ -253,7 +253,7 @@ public sealed class Plugin : BaseUnityPlugin
         AccessTools.Method(squadType, dir > 0 ? "AddSquad" : "RemoveSquad").Invoke(squadMod, null);
     }
 
-    System.Reflection.MethodInfo countM;
+    MethodInfo countM;
     /// <summary>
     /// Runs on every menu frame, so the property lookup is cached. A null result is not cached, so
     /// the lookup is retried on later frames.
@@ -262,8 +262,7 @@ public sealed class Plugin : BaseUnityPlugin
     {
         if (!FindSquad()) return "(needs AI Squad mod)";
         countM ??= AccessTools.Method(squadType, "get_SquadCount");
-        var m = countM;
-        return m != null ? m.Invoke(squadMod, null) + " AI fighters" : "-";
+        return countM != null ? countM.Invoke(squadMod, null) + " AI fighters" : "-";
     }
 
     /// <summary>

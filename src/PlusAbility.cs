@@ -606,7 +606,6 @@ namespace StickFightPlus
 
         void Pop(Vector3 at)
         {
-            int ml = layer;
             switch (kind)
             {
                 case 0:
@@ -632,7 +631,7 @@ namespace StickFightPlus
                         BodyPart p = c.GetComponent<BodyPart>();
                         if (p && (!owner || p.transform.root != owner.transform.root) && (p.transform.position - at).sqrMagnitude >= 4f)
                         {
-                            PlusFlash.Spawn("bolt", p.transform.position, Vector3.up, 1f, 2.5f, 0.25f, PlusDraw.Copy(mat, Cols[2]), ml);
+                            PlusFlash.Spawn("bolt", p.transform.position, Vector3.up, 1f, 2.5f, 0.25f, PlusDraw.Copy(mat, Cols[2]), layer);
                             PlusBlast.Hit(owner, p.transform.position, dir, 1.2f, 14f, 10f, 360f);
                             break;
                         }
@@ -644,7 +643,7 @@ namespace StickFightPlus
             }
             // Each pop makes its own material copy for the flash, then destroys the projectile's
             // copy and its object.
-            PlusFlash.Spawn(kind == 2 ? "bolt" : "ringburst", at, Vector3.up, 0.6f, 3f, 0.25f, PlusDraw.Copy(mat, Cols[kind]), ml);
+            PlusFlash.Spawn(kind == 2 ? "bolt" : "ringburst", at, Vector3.up, 0.6f, 3f, 0.25f, PlusDraw.Copy(mat, Cols[kind]), layer);
             if (mat) Destroy(mat);
             Destroy(gameObject);
         }

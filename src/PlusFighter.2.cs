@@ -450,8 +450,7 @@ internal sealed class PlusPickup : MonoBehaviour {
 
     public void Setup(int power) {
         Power = power;
-        PlusWeaponDef d = PlusWeapons.Def(power);
-        gameObject.name += " [PLUS " + d.Name + "]";
+        gameObject.name += " [PLUS " + PlusWeapons.Def(power).Name + "]";
         Color gold = new Color(1f, 0.78f, 0.04f, 1f);
         foreach (Renderer r in GetComponentsInChildren<Renderer>(true)) {
             Material[] ms = r.sharedMaterials;

@@ -187,7 +187,7 @@ namespace StickFightPlus
             // Walks up to the root, and any ancestor with a Weapons or Weapon component marks the
             // transform as part of a weapon.
             for (Transform x = t; x != null; x = x.parent)
-                if (x.GetComponent<Weapons>() || x.GetComponent<global::Weapon>()) return false;
+                if (x.GetComponent<Weapons>() || x.GetComponent<Weapon>()) return false;
             return true;
         }
 
@@ -498,7 +498,7 @@ namespace StickFightPlus
 
             // AI only moves or shoots while it holds control.
             if (me.isAI && !me.HasControl) Traverse.Create(me).Field("mHasControl").SetValue(true);
-            global::Weapon w = fighting.weapon;
+            Weapon w = fighting.weapon;
             // The checks below expect info to be present whenever fighting is.
             if (info.isDead)
             {
@@ -537,7 +537,7 @@ namespace StickFightPlus
             return f.sqrMagnitude < 1e-4f ? Vector3.forward * Facing() : f.normalized;
         }
 
-        void OnShot(global::Weapon w)
+        void OnShot(Weapon w)
         {
             if (Power != 1 && Power != 12) return;
             // The muzzle is looked up again when it is missing or belongs to a different weapon.
@@ -552,7 +552,7 @@ namespace StickFightPlus
             //Extra volleys off the muzzle.
             float[] spread = Power == 12 ? new[] { -20f, -10f, 10f, 20f } : new[] { -7f, 7f };
             foreach (float a in spread)
-                w.Shoot(null, true, Quaternion.AngleAxis(a, Vector3.right) * dir, from, (ushort)0xFFFF);
+                w.Shoot(null, true, Quaternion.AngleAxis(a, Vector3.right) * dir, from, ushort.MaxValue);
             Shake(dir * 0.5f);
         }
 

@@ -20,8 +20,7 @@ namespace StickFightPlus
         public void Setup(int power)
         {
             Power = power;
-            var go = gameObject;
-            go.name = go.name + " [PLUS " + PlusWeapons.Def(power).Name + "]";
+            gameObject.name += " [PLUS " + PlusWeapons.Def(power).Name + "]";
             // a gold glow through the whole model
             Color glow = new Color(1f, 0.78f, 0.04f, 1f);
             foreach (Renderer r in GetComponentsInChildren<Renderer>(true))

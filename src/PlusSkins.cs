@@ -6,9 +6,9 @@ namespace StickFightPlus
     {
         private static Color C(string hex)
         {
-            int r = System.Int32.Parse(hex.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
-            int g = System.Int32.Parse(hex.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
-            int b = System.Int32.Parse(hex.Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
+            int r = int.Parse(hex.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
+            int g = int.Parse(hex.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
+            int b = int.Parse(hex.Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
             return new Color(r / 255f, g / 255f, b / 255f, 1f);
         }
 

@@ -133,7 +133,7 @@ internal sealed class PlusTest : MonoBehaviour
             Application.CaptureScreenshot(Path.Combine(Shots, "m-1.png"));
             yield return new WaitForSeconds(12f);
             int down = 0;
-            foreach (Controller c in h.players) if (((Component)c).GetComponent<CharacterInformation>().isDead) down++;
+            foreach (Controller c in h.players) if (c.GetComponent<CharacterInformation>().isDead) down++;
             Log("after 12s: " + down + " of " + h.players.Count + " knocked out");
             Application.CaptureScreenshot(Path.Combine(Shots, "m-2.png"));
             yield return new WaitForSeconds(1f);
@@ -187,7 +187,7 @@ internal sealed class PlusTest : MonoBehaviour
         SquadOff(bot, true);
         PlusAbility ab = bot.GetComponent<PlusAbility>();
         ab.Style = 0;
-        Transform torso = ((Component)bot.GetComponentInChildren<Torso>()).transform;
+        Transform torso = bot.GetComponentInChildren<Torso>().transform;
         for (int round = 0; round < 2; round++)
         {
             yield return new WaitForSeconds(1.5f);
@@ -223,7 +223,7 @@ internal sealed class PlusTest : MonoBehaviour
     // the AI layers off while we poke around, so the fight doesn't interfere
     private static void SquadOff(Controller c, bool off)
     {
-        foreach (MonoBehaviour m in ((Component)c).GetComponents<MonoBehaviour>())
+        foreach (MonoBehaviour m in c.GetComponents<MonoBehaviour>())
             if (m.GetType().Name == "SquadBrain") m.enabled = !off;
     }
 }
