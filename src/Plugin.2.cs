@@ -33,7 +33,7 @@ namespace StickFightPlus {
         /// </summary>
         private ConfigEntry<int>[] savedSkin;
         private int who = 0;           // 0..3 = P1..P4, 4 = everyone
-        private bool help = false;
+        private bool menu = false;
         /// <summary>
         /// Starts below zero so no toast is shown at startup, because unscaled time begins at zero.
         /// </summary>
@@ -87,20 +87,20 @@ namespace StickFightPlus {
             // Shift+F5 steps backward through the skins.
             if (Input.GetKeyDown(KeyCode.F5)) CycleSkin(shift ? -1 : 1);
             if (Input.GetKeyDown(KeyCode.F6)) Toast("PLUS weapons fall into the arena. Grab one!");
-            if (Input.GetKeyDown(KeyCode.F7) || Input.GetKeyDown(KeyCode.M)) help = !help;
+            if (Input.GetKeyDown(KeyCode.F7) || Input.GetKeyDown(KeyCode.M)) menu = !menu;
 
             // Controllers: View/Back opens this menu.
             if (Input.GetKeyDown(KeyCode.JoystickButton6)) {
-                help = !help;
-                Toast(help ? "PLUS menu open! Pick something fun." : "Ready to fight!");
+                menu = !menu;
+                Toast(menu ? "PLUS menu open! Pick something fun." : "Ready to fight!");
             }
 
             // These controls work only while the menu is open. Controller buttons 0, 2 and 1 match
             // the A, X and B cards drawn in OnGUI.
-            if (help) {
+            if (menu) {
                 if (Input.GetKeyDown(KeyCode.JoystickButton0)) CycleWho();
                 if (Input.GetKeyDown(KeyCode.JoystickButton2)) CycleSkin(1);
-                if (Input.GetKeyDown(KeyCode.JoystickButton1)) { help = false; Toast("Ready to fight!"); }
+                if (Input.GetKeyDown(KeyCode.JoystickButton1)) { menu = false; Toast("Ready to fight!"); }
 
                 if (Input.GetKeyDown(KeyCode.RightArrow)) CycleWho();
                 // Adds 5 before subtracting so the result never goes negative: who 0 becomes (0 +
@@ -108,7 +108,7 @@ namespace StickFightPlus {
                 if (Input.GetKeyDown(KeyCode.LeftArrow)) { who = (who + 5 - 1) % 5; Toast("Changing " + WhoNames[who] + "!"); }
                 if (Input.GetKeyDown(KeyCode.UpArrow)) CycleSkin(1);
                 if (Input.GetKeyDown(KeyCode.DownArrow)) CycleSkin(-1);
-                if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.Escape)) { help = false; Toast("Ready to fight!"); }
+                if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.Escape)) { menu = false; Toast("Ready to fight!"); }
             }
         }
 
@@ -282,7 +282,7 @@ namespace StickFightPlus {
             }
 
             // Everything below draws only while the menu is open.
-            if (!help) return;
+            if (!menu) return;
 
             // The panel is at most 760 x 590, always leaves at least 16 px on each side, and is
             // centred on the screen.

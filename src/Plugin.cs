@@ -253,7 +253,7 @@ public sealed class Plugin : BaseUnityPlugin
         AccessTools.Method(squadType, dir > 0 ? "AddSquad" : "RemoveSquad").Invoke(squadMod, null);
     }
 
-    MethodInfo countM;
+    MethodInfo countGetter;
     /// <summary>
     /// Runs on every menu frame, so the property lookup is cached. A null result is not cached, so
     /// the lookup is retried on later frames.
@@ -261,8 +261,8 @@ public sealed class Plugin : BaseUnityPlugin
     string BotText()
     {
         if (!FindSquad()) return "(needs AI Squad mod)";
-        countM ??= AccessTools.Method(squadType, "get_SquadCount");
-        return countM != null ? countM.Invoke(squadMod, null) + " AI fighters" : "-";
+        countGetter ??= AccessTools.Method(squadType, "get_SquadCount");
+        return countGetter != null ? countGetter.Invoke(squadMod, null) + " AI fighters" : "-";
     }
 
     /// <summary>
@@ -311,8 +311,8 @@ public sealed class Plugin : BaseUnityPlugin
         foreach (var c in targets)
         {
             if (!c) continue;
-            var ch = c.GetComponent<CharacterInformation>();
-            if (ch && ch.isDead) continue;                      // nothing for the dead to wield
+            var info = c.GetComponent<CharacterInformation>();
+            if (info && info.isDead) continue;                      // nothing for the dead to wield
             // Each target's failure is caught and logged on its own, so the other players still
             // get the weapon.
             try { if (PlusWeapons.Give(c, weaponPick, true)) got++; }

@@ -47,14 +47,14 @@ public sealed class PlusFighter : MonoBehaviour {
         info = GetComponent<CharacterInformation>();
         fighting = GetComponent<Fighting>();
         health = GetComponent<HealthHandler>();
-        Head th = GetComponentInChildren<Head>();
-        Torso to = GetComponentInChildren<Torso>();
-        if (th) head = th.transform;
-        if (to) { torso = to.transform; torsoRig = to.GetComponent<Rigidbody>(); }
-        AimTarget ta = GetComponentInChildren<AimTarget>();
-        if (ta) aim = ta.transform;
-        LeftHand la = GetComponentInChildren<LeftHand>(); if (la) leftHand = la.transform;
-        RightHand ra = GetComponentInChildren<RightHand>(); if (ra) rightHand = ra.transform;
+        Head h = GetComponentInChildren<Head>();
+        Torso t = GetComponentInChildren<Torso>();
+        if (h) head = h.transform;
+        if (t) { torso = t.transform; torsoRig = t.GetComponent<Rigidbody>(); }
+        AimTarget a = GetComponentInChildren<AimTarget>();
+        if (a) aim = a.transform;
+        LeftHand l = GetComponentInChildren<LeftHand>(); if (l) leftHand = l.transform;
+        RightHand r = GetComponentInChildren<RightHand>(); if (r) rightHand = r.transform;
         layer = head ? head.gameObject.layer : gameObject.layer;
         if (head) {
             // Size the hat and the cape to the head.
@@ -195,7 +195,7 @@ public sealed class PlusFighter : MonoBehaviour {
                 foreach (SetColorWhenDamaged f in flashers) {
                     if (!f) continue;
                     if (f.GetComponent<MeshRenderer>()) f.startMat = origMyMat;
-                    else if (f.GetComponent<SpriteRenderer>()) f.startColor = Idx(f.GetComponent<SpriteRenderer>());
+                    else if (f.GetComponent<SpriteRenderer>()) f.startColor = OriginalColor(f.GetComponent<SpriteRenderer>());
                 }
             }
         } else {
@@ -218,7 +218,7 @@ public sealed class PlusFighter : MonoBehaviour {
         MoveDeco();
     }
 
-    private Color Idx(SpriteRenderer sr) {
+    private Color OriginalColor(SpriteRenderer sr) {
         int n = Mathf.Min(sprites.Length, origSpriteCols.Length);
         for (int i = 0; i < n; i++) if (sprites[i] == sr) return origSpriteCols[i];
         return sr.color;

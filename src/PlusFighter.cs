@@ -139,18 +139,18 @@ namespace StickFightPlus
             List<LineRenderer> ls = new List<LineRenderer>();
             foreach (LineRenderer l in GetComponentsInChildren<LineRenderer>(true))
                 if (Body(l.transform)) ls.Add(l);
-            List<SpriteRenderer> src = new List<SpriteRenderer>();
+            List<SpriteRenderer> ss = new List<SpriteRenderer>();
             foreach (SpriteRenderer s in GetComponentsInChildren<SpriteRenderer>(true))
-                if (Body(s.transform) && s.transform.tag != "DontChangeColor") src.Add(s);
+                if (Body(s.transform) && s.transform.tag != "DontChangeColor") ss.Add(s);
             // A regrab can find the parts in another order, or new ones: each part keeps its own
             // original, and a new part's original is the look it came with.
             if (savedOriginals)
             {
                 origLineMats = ls.ConvertAll(l => { int o = System.Array.IndexOf(lines, l); return o >= 0 ? origLineMats[o] : l.sharedMaterial; }).ToArray();
-                origSpriteCols = src.ConvertAll(x => { int o = System.Array.IndexOf(sprites, x); return o >= 0 ? origSpriteCols[o] : x.color; }).ToArray();
+                origSpriteCols = ss.ConvertAll(x => { int o = System.Array.IndexOf(sprites, x); return o >= 0 ? origSpriteCols[o] : x.color; }).ToArray();
             }
             lines = ls.ToArray();
-            sprites = src.ToArray();
+            sprites = ss.ToArray();
 
             // This set includes weapon flashers; flashBody records which ones belong to the body.
             flashers = GetComponentsInChildren<SetColorWhenDamaged>(true);
@@ -313,7 +313,7 @@ namespace StickFightPlus
                         // The flashers get their original start material or colour back, so a hit
                         // flash returns to the default look.
                         if (flashMesh[i]) f.startMat = origMyMat;
-                        else if (flashSprite[i]) f.startColor = Idx(flashSprite[i]);
+                        else if (flashSprite[i]) f.startColor = OriginalColor(flashSprite[i]);
                     }
                 }
             }
@@ -342,7 +342,7 @@ namespace StickFightPlus
             MoveDeco();
         }
 
-        Color Idx(SpriteRenderer sr)
+        Color OriginalColor(SpriteRenderer sr)
         {
             // Returns the saved colour of a sprite in the body list, or its current colour if the
             // sprite is not in the list.

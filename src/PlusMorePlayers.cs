@@ -37,10 +37,10 @@ namespace StickFightPlus
             {
                 for (int other = 0; other < 32; other++)
                 {
-                    bool legacy = other == 8 || other == 9 || other == 10 || other == 11
+                    bool playerLayer = other == 8 || other == 9 || other == 10 || other == 11
                                 || other == 13 || other == 14 || other == 15 || other == 16;
-                    Physics.IgnoreLayerCollision(mine, other, legacy && other == mine
-                                                 || (!legacy && Physics.GetIgnoreLayerCollision(8, other)));
+                    Physics.IgnoreLayerCollision(mine, other, playerLayer && other == mine
+                                                 || (!playerLayer && Physics.GetIgnoreLayerCollision(8, other)));
                 }
             }
         }
