@@ -154,7 +154,7 @@ namespace StickFightPlus {
                 if (wp.GetComponent<PlusPickup>() != null) continue;
                 int power = PlusWeapons.PowerForPickup(wp.id);
                 // A power of 0 means this pickup id has no PLUS version.
-                if (power == 0) continue;
+                if (power == PlusWeaponId.Off) continue;
                 // Random.value lies in [0, 1], so about 45% of eligible spawns are upgraded.
                 if (UnityEngine.Random.value > 0.45f) continue; // some spawns stay normal
                 wp.gameObject.AddComponent<PlusPickup>().Setup(power);

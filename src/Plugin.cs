@@ -393,7 +393,7 @@ public sealed class Plugin : BaseUnityPlugin
             int power = PlusWeapons.PowerForPickup(pu.id);
             // Kinds with power 0 never get a bonus; the rest skip when Random.value is above 0.5,
             // so roughly half get one.
-            if (power == 0 || UnityEngine.Random.value > 0.5f) continue;  // half of weapons stay ordinary
+            if (power == PlusWeaponId.Off || UnityEngine.Random.value > 0.5f) continue;  // half of weapons stay ordinary
             pu.gameObject.AddComponent<PlusPickup>().Setup(power);
         }
     }

@@ -228,7 +228,7 @@ public sealed class PlusFighter : MonoBehaviour {
 
     // Two flames at the fists while the fist power is on and we are alive.
     private void Fists(SkinDef s) {
-        bool want = Power == 2 && !info.isDead;
+        bool want = Power == PlusWeaponId.RocketFists && !info.isDead;
         if (want == fistsOn) return;
         fistsOn = want;
         if (want) {
@@ -332,13 +332,13 @@ public sealed class PlusFighter : MonoBehaviour {
     // again, a fresh swing of the arm.
     private void Update() {
         if (!me || !fighting) return;
-        if (Power == 0) { lastShot = -1f; lastPunch = fighting.sincePunch; return; }
+        if (Power == PlusWeaponId.Off) { lastShot = -1f; lastPunch = fighting.sincePunch; return; }
         // An AI holding a power gets its control back.
         if (me.isAI && !me.HasControl) Traverse.Create(me).Field("mHasControl").SetValue(true);
         Weapon w = fighting.weapon;
         if (info.isDead) {
             // Dying ends the power.
-            Power = 0; WeaponChild = -1;
+            Power = PlusWeaponId.Off; WeaponChild = -1;
             lastShot = -1f; lastPunch = fighting.sincePunch;
             return;
         }
@@ -348,8 +348,8 @@ public sealed class PlusFighter : MonoBehaviour {
         } else lastShot = -1f;
         if (fighting.sincePunch < lastPunch - 0.0001f && Time.time - lastBoom > 0.08f) {
             lastBoom = Time.time;
-            if (Power == 2 && w == null) RocketFists();
-            else if (Power == 5 && w != null && !w.isGun) SwordWave();
+            if (Power == PlusWeaponId.RocketFists && w == null) RocketFists();
+            else if (Power == PlusWeaponId.SuperSword && w != null && !w.isGun) SwordWave();
         }
         lastPunch = fighting.sincePunch;
     }
@@ -364,7 +364,7 @@ public sealed class PlusFighter : MonoBehaviour {
     // Two more shots either side of the one that was fired, from the weapon's
     // muzzle.
     private void OnShot(Weapon w) {
-        if (Power != 1) return;
+        if (Power != PlusWeaponId.Megablaster) return;
         if (!muzzle || !muzzle.IsChildOf(w.transform)) {
             Shoot sh = w.GetComponentInChildren<Shoot>(true);
             muzzle = sh ? sh.transform : null;

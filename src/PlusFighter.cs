@@ -356,7 +356,7 @@ namespace StickFightPlus
         {
             // Power 2 is the rocket-fist power, so the gauntlets show only with it and only while
             // alive.
-            bool want = Power == 2 && !info.isDead;
+            bool want = Power == PlusWeaponId.RocketFists && !info.isDead;
             if (want == fistsOn) return;
             fistsOn = want;
             if (want)
@@ -494,7 +494,7 @@ namespace StickFightPlus
             if (!me || !fighting) return;
             // With no power, the punch timer is kept current and the shot timer cleared to -1, which
             // no weapon's timer falls below, so a power granted later reads no fresh shot or punch.
-            if (Power == 0) { lastShot = -1f; lastPunch = fighting.sincePunch; return; }
+            if (Power == PlusWeaponId.Off) { lastShot = -1f; lastPunch = fighting.sincePunch; return; }
 
             // AI only moves or shoots while it holds control.
             if (me.isAI && !me.HasControl) Traverse.Create(me).Field("mHasControl").SetValue(true);
@@ -503,7 +503,7 @@ namespace StickFightPlus
             if (info.isDead)
             {
                 // A dead body loses its power.
-                Power = 0; WeaponChild = -1;
+                Power = PlusWeaponId.Off; WeaponChild = -1;
                 lastShot = -1f; lastPunch = fighting.sincePunch;
                 return;
             }
@@ -520,8 +520,8 @@ namespace StickFightPlus
             if (fighting.sincePunch < lastPunch - 0.0001f && Time.time - lastBoom > 0.08f)
             {
                 lastBoom = Time.time;
-                if (Power == 2 && !w) RocketFists();
-                else if (Power == 5 && w && !w.isGun) SwordWave();
+                if (Power == PlusWeaponId.RocketFists && !w) RocketFists();
+                else if (Power == PlusWeaponId.SuperSword && w && !w.isGun) SwordWave();
                 else if (PlusWeapons.IsStaff(Power) && w && !w.isGun) PlusBolt.Fire(me,
                      (torso ? torso.position : transform.position) + Aim() * 1.3f, Aim(), Power - 6, layer, origMyMat);
             }
@@ -539,7 +539,7 @@ namespace StickFightPlus
 
         void OnShot(Weapon w)
         {
-            if (Power != 1 && Power != 12) return;
+            if (Power != PlusWeaponId.Megablaster && Power != 12) return;
             // The muzzle is looked up again when it is missing or belongs to a different weapon.
             if (!muzzle || !muzzle.IsChildOf(w.transform))
             {

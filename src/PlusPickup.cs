@@ -45,17 +45,17 @@ namespace StickFightPlus
             var pf = __instance.GetComponent<PlusFighter>();
             if (!pf) return;
             var pickup = go.GetComponent<PlusPickup>();
-            if (!pickup) { pf.Power = 0; pf.WeaponChild = -1; return; }   // an ordinary one cancels ours
+            if (!pickup) { pf.Power = PlusWeaponId.Off; pf.WeaponChild = -1; return; }   // an ordinary one cancels ours
 
             // Checked before the power is overwritten, so the announcement only plays when the
             // fighter's power actually changes.
             bool changed = pf.Power != pickup.Power;
-            if (pickup.Power == 2)
+            if (pickup.Power == PlusWeaponId.RocketFists)
             {
-                pf.Power = 2;
+                pf.Power = PlusWeaponId.RocketFists;
                 pf.WeaponChild = -1;
                 __state = true;            // disarmed once the original has run
-                if (changed && Plugin.Instance) Plugin.Instance.AnnouncePower(2);
+                if (changed && Plugin.Instance) Plugin.Instance.AnnouncePower(PlusWeaponId.RocketFists);
                 return;
             }
             int child = PlusWeapons.PreparePickup(__instance.GetComponent<Controller>(), pickup.Power, i);

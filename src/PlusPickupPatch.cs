@@ -13,12 +13,12 @@ internal static class PlusPickupPatch {
         if (!pf) return;
 
         PlusPickup pup = go.GetComponent<PlusPickup>();
-        if (!pup) { pf.Power = 0; pf.WeaponChild = -1; return; }
+        if (!pup) { pf.Power = PlusWeaponId.Off; pf.WeaponChild = -1; return; }
         bool change = pf.Power != pup.Power;
-        if (pup.Power == 2) {
+        if (pup.Power == PlusWeaponId.RocketFists) {
             // Bare hands: the picked-up weapon is dropped again afterwards.
-            pf.Power = 2; pf.WeaponChild = -1; __state = true;
-            if (change && Plugin.Instance) Plugin.Instance.AnnouncePower(2);
+            pf.Power = PlusWeaponId.RocketFists; pf.WeaponChild = -1; __state = true;
+            if (change && Plugin.Instance) Plugin.Instance.AnnouncePower(PlusWeaponId.RocketFists);
             return;
         }
         int pi = PlusWeapons.PreparePickup(__instance.GetComponent<Controller>(), pup.Power);

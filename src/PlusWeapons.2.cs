@@ -71,15 +71,15 @@ namespace StickFightPlus
 
                 string n = Clean(holder.transform.GetChild(weaponId).name);
                 foreach (PlusWeaponDef d in All)                      // one of our clones, named by its tag
-                    if (d.Power != 0 && n == Tag(d.Power).ToLower()) return d.Power;
-                if (n.Contains("sniper") || n.Contains("deagle") || n.Contains("revolver")) return 1;
-                if (n.Contains("bouncer") || n.Contains("balllauncher") || n.Contains("uzi")) return 3;
-                if (n.Contains("rpg")) return 2;                      // the Rocket Fists
-                if (n.Contains("blackhole") || n.Contains("grenadelauncher")) return 4;
-                if (n.Contains("goldensword") || n.Contains("lasersword") || n.Contains("sword")) return 5;
-                return 0;                                             // a plain game gun
+                    if (d.Power != PlusWeaponId.Off && n == Tag(d.Power).ToLower()) return d.Power;
+                if (n.Contains("sniper") || n.Contains("deagle") || n.Contains("revolver")) return PlusWeaponId.Megablaster;
+                if (n.Contains("bouncer") || n.Contains("balllauncher") || n.Contains("uzi")) return PlusWeaponId.BouncyGun;
+                if (n.Contains("rpg")) return PlusWeaponId.RocketFists;                      // the Rocket Fists
+                if (n.Contains("blackhole") || n.Contains("grenadelauncher")) return PlusWeaponId.GravityGun;
+                if (n.Contains("goldensword") || n.Contains("lasersword") || n.Contains("sword")) return PlusWeaponId.SuperSword;
+                return PlusWeaponId.Off;                                             // a plain game gun
             }
-            return 0;
+            return PlusWeaponId.Off;
         }
 
         // ------------------------------------------------------------

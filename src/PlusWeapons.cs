@@ -123,26 +123,26 @@ namespace StickFightPlus
                 var w = t.GetComponent<Weapon>();
                 // A child without a Weapon component ends the search with 0. Other fighters are
                 // not tried.
-                if (!w) return 0;
+                if (!w) return PlusWeaponId.Off;
 
-                if (n.Contains("rpg")) return 2;                    // RPG: the weapon becomes the Rocket Fists
+                if (n.Contains("rpg")) return PlusWeaponId.RocketFists;   // RPG: the weapon becomes the Rocket Fists
                 if (!w.isGun)
                 {
                     // Written as a negation so a NaN swingTime also yields 0. A melee weapon that
                     // never swings gets no PLUS weapon.
-                    if (!(w.swingTime > 0f)) return 0;
+                    if (!(w.swingTime > 0f)) return PlusWeaponId.Off;
                     // Random.Range with ints excludes the upper bound, so indices 0 to 4 give an
                     // even pick among the Super Sword and the four staffs.
                     return new[] { 5, 6, 7, 8, 9 }[Random.Range(0, 5)];
                 }
-                if (!w.projectile) return 0;
+                if (!w.projectile) return PlusWeaponId.Off;
                 // These two names always map to the Gravity Gun. Any other projectile gun gets an
                 // even pick from the six gun powers via indices 0 to 5.
-                if (n.Contains("blackhole") || n.Contains("grenadelauncher")) return 4;
+                if (n.Contains("blackhole") || n.Contains("grenadelauncher")) return PlusWeaponId.GravityGun;
                 return new[] { 1, 3, 4, 10, 11, 12 }[Random.Range(0, 6)];
             }
             // Reached only when no fighter has a child at weaponId.
-            return 0;
+            return PlusWeaponId.Off;
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace StickFightPlus
             if (c.isAI && !c.HasControl)
                 Traverse.Create(c).Field("mHasControl").SetValue(true);
 
-            if (power == 0 || power == 2)
+            if (power == PlusWeaponId.Off || power == PlusWeaponId.RocketFists)
             {
                 pf.Power = power;
                 pf.WeaponChild = -1;
@@ -193,7 +193,7 @@ namespace StickFightPlus
             // Unlike Give, this never picks the weapon up; the caller's flow does that with the
             // returned index. It returns -1 for powers 0 and 2, for a missing PlusFighter, or when
             // no copy can be built, and in that case leaves PlusFighter untouched.
-            if (!c || power == 0 || power == 2) return -1;
+            if (!c || power == PlusWeaponId.Off || power == PlusWeaponId.RocketFists) return -1;
             var pf = c.GetComponent<PlusFighter>();
             if (!pf) return -1;
             int idx = EnsureClone(c, power, baseIdx);
@@ -285,18 +285,18 @@ namespace StickFightPlus
             Color[] c;
             switch (power)
             {
-                case 1: c = new[] { new Color(1f, .58f, .03f),
-                                    new Color(1f, .9f, .18f),
-                                    new Color(.35f, .12f, .02f) }; break;
-                case 3: c = new[] { new Color(.25f, 1f, .08f),
-                                    new Color(.02f, .8f, 1f),
-                                    new Color(.06f, .2f, .55f) }; break;
-                case 4: c = new[] { new Color(.52f, .05f, 1f),
-                                    new Color(.02f, 1f, 1f),
-                                    new Color(.14f, .01f, .3f) }; break; // dark core
-                case 5: c = new[] { new Color(.05f, .95f, 1f),
-                                    Color.white,
-                                    new Color(.05f, .25f, .85f) }; break;
+                case PlusWeaponId.Megablaster: c = new[] { new Color(1f, .58f, .03f),
+                                                           new Color(1f, .9f, .18f),
+                                                           new Color(.35f, .12f, .02f) }; break;
+                case PlusWeaponId.BouncyGun: c = new[] { new Color(.25f, 1f, .08f),
+                                                         new Color(.02f, .8f, 1f),
+                                                         new Color(.06f, .2f, .55f) }; break;
+                case PlusWeaponId.GravityGun: c = new[] { new Color(.52f, .05f, 1f),
+                                                          new Color(.02f, 1f, 1f),
+                                                          new Color(.14f, .01f, .3f) }; break; // dark core
+                case PlusWeaponId.SuperSword: c = new[] { new Color(.05f, .95f, 1f),
+                                                          Color.white,
+                                                          new Color(.05f, .25f, .85f) }; break;
                 case 6: c = new[] { new Color(1f, .35f, .05f),
                                     new Color(1f, .85f, .2f),
                                     new Color(.4f, .1f, .02f) }; break;
@@ -403,21 +403,21 @@ namespace StickFightPlus
             // a base recoil of 10 becomes 5.5 on the Mega Blaster.
             switch (power)
             {
-                case 1:     // Mega Blaster
+                case PlusWeaponId.Megablaster:
                     w.cd = .5f; w.spread = .015f; w.startBullets = 14; w.fullAuto = false;
                     w.screenShakeAmount = 16f;
                     w.recoil *= .55f; w.torsoRecoil *= .55f;
                     break;
-                case 3:     // Bouncy Gun
+                case PlusWeaponId.BouncyGun:
                     w.cd = .14f; w.spread = .06f; w.startBullets = 30; w.fullAuto = true;
                     w.screenShakeAmount = 3f;
                     w.recoil *= .5f; w.torsoRecoil *= .5f;
                     break;
-                case 4:     // Gravity Gun
+                case PlusWeaponId.GravityGun:
                     w.cd = 1.1f; w.spread = 0f; w.startBullets = 8; w.fullAuto = false;
                     w.screenShakeAmount = 8f;
                     break;
-                case 5:     // Super Sword
+                case PlusWeaponId.SuperSword:
                     w.cd = .3f; w.startBullets = 9999;
                     w.swingForceMultiplier *= 1.5f;
                     // Max keeps a base movementMultiplier above 1.1. swingTime shrinks only when
@@ -464,19 +464,19 @@ namespace StickFightPlus
             // Gun.
             switch (power)
             {
-                case 1:     // Mega Blaster
+                case PlusWeaponId.Megablaster:
                     pc.damage *= 2.2f;
                     pc.force *= 1.8f;
                     pc.torsoForce *= 1.8f;
                     if (fwd) fwd.speed *= 1.15f;
                     Grow(go, 1.7f);
                     break;
-                case 3:     // Bouncy Gun
+                case PlusWeaponId.BouncyGun:
                     pc.damage *= .8f;
                     if (fwd) fwd.speed *= 1.1f;
                     Bouncy(pc, fwd, 10);
                     break;
-                case 4:     // Gravity Gun
+                case PlusWeaponId.GravityGun:
                     pc.damage *= .4f;
                     pc.force *= .3f;
                     pc.torsoForce *= .3f;
@@ -554,7 +554,7 @@ namespace StickFightPlus
 
                 // Fighters without PlusFighter, or with power 0, fire plain bullets.
                 var pf = c.GetComponent<PlusFighter>();
-                if (!pf || pf.Power == 0) return;
+                if (!pf || pf.Power == PlusWeaponId.Off) return;
 
                 // Only a PLUS-built weapon counts. Vanilla weapons fire
                 // these same bullet prefabs.
