@@ -7,8 +7,6 @@ using UnityEngine;
 
 namespace StickFightPlus
 {
-    // ---------------------------------------------------------------- lesson map
-
     // A whole level, placed in game units and built in code as editor level objects.
     internal sealed class PlusMap
     {
